@@ -12,7 +12,7 @@ namespace TrackerApp.Core
 {
     public class OnlineTracksService : IOnlineTracksService
     {
-        const string serviceUrl = "https://tracker-service.example/TrackerService";
+        readonly string serviceUrl = System.Environment.GetEnvironmentVariable("TRACKER_SERVICE_URL") ?? "https://tracker-service.example/TrackerService";
 
         readonly ISettings settings;
         readonly IExceptionTaskHandler exceptionTaskHandler;
@@ -31,7 +31,7 @@ namespace TrackerApp.Core
             formContent.Add("grant_type", "password");
             formContent.Add("username", userName);
             formContent.Add("password", password);
-            var request = new HttpRequestMessage(HttpMethod.Post, "https://tracker-service.example/TrackerService/Token")
+            var request = new HttpRequestMessage(HttpMethod.Post, $"{serviceUrl}/Token")
             {
                 Content = new FormUrlEncodedContent(formContent)
             };
@@ -56,7 +56,7 @@ namespace TrackerApp.Core
             formContent.Add("grant_type", "password");
             formContent.Add("username", "sharing_service@tracker-service.example");
             formContent.Add("password", "SHARING_SERVICE_PASSWORD");
-            var request = new HttpRequestMessage(HttpMethod.Post, "https://tracker-service.example/TrackerService/Token")
+            var request = new HttpRequestMessage(HttpMethod.Post, $"{serviceUrl}/Token")
             {
                 Content = new FormUrlEncodedContent(formContent)
             };
@@ -80,7 +80,7 @@ namespace TrackerApp.Core
             this.client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
             using (var response = await exceptionTaskHandler.ExecuteInExceptionWrapper(async () =>
-                await client.PostAsync($"https://tracker-service.example/TrackerService/api/Track/ShareTrack", data)
+                await client.PostAsync($"{serviceUrl}/api/Track/ShareTrack", data)
                 , async () => { await Share(model, token); }))
             {
                 return await response.Content.ReadAsStringAsync();
@@ -93,7 +93,7 @@ namespace TrackerApp.Core
             var data = new StringContent(serializeObject, Encoding.UTF8, "application/json");
 
             using (var response = await exceptionTaskHandler.ExecuteInExceptionWrapper(async () =>
-                await client.PostAsync($"https://tracker-service.example/TrackerService/api/Account/Register", data)))
+                await client.PostAsync($"{serviceUrl}/api/Account/Register", data)))
             {
                 if (!response.IsSuccessStatusCode)
                     return false;
@@ -110,7 +110,7 @@ namespace TrackerApp.Core
             this.client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", settings.Token);
 
             using (var response = await exceptionTaskHandler.ExecuteInExceptionWrapper(async () => 
-                await client.PostAsync($"https://tracker-service.example/TrackerService/api/Track/UploadTracks", data)
+                await client.PostAsync($"{serviceUrl}/api/Track/UploadTracks", data)
                 , async () => { await Upload(model); }))
             {
                 return response.IsSuccessStatusCode;
@@ -122,7 +122,7 @@ namespace TrackerApp.Core
             this.client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", settings.Token);
 
             using (var response = await exceptionTaskHandler.ExecuteInExceptionWrapper(async () =>
-                await client.GetAsync($"https://tracker-service.example/TrackerService/api/Track"), retryMethod))
+                await client.GetAsync($"{serviceUrl}/api/Track"), retryMethod))
             {
                 if (!response.IsSuccessStatusCode)
                     return null;
@@ -145,12 +145,21 @@ namespace TrackerApp.Core
             }
         }
 
+        public async Task<bool> DeleteWorkout(int id)
+        {
+            this.client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", settings.Token);
+            using (var response = await exceptionTaskHandler.ExecuteInExceptionWrapper(async () => await client.DeleteAsync($"{serviceUrl}/api/Track/{id}")))
+            {
+                return response.IsSuccessStatusCode;
+            }
+        }
+
         public async Task<AccountInfoViewModel> GetAccountInfo(bool showErrorMessage)
         {
             this.client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", settings.Token);
 
             using (var response = await exceptionTaskHandler.ExecuteInExceptionWrapper(async () =>
-                await client.GetAsync($"https://tracker-service.example/TrackerService/api/Account/AccountInfo"), null, showErrorMessage))
+                await client.GetAsync($"{serviceUrl}/api/Account/AccountInfo"), null, showErrorMessage))
             {
                 if (!response.IsSuccessStatusCode)
                     return null;
@@ -165,7 +174,7 @@ namespace TrackerApp.Core
             this.client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", settings.Token);
 
             using (var response = await exceptionTaskHandler.ExecuteInExceptionWrapper(async () =>
-                await client.PostAsync($"https://tracker-service.example/TrackerService/api/Account/Logout", null)))
+                await client.PostAsync($"{serviceUrl}/api/Account/Logout", null)))
             {
             }
         }

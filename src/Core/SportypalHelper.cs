@@ -14,8 +14,8 @@ namespace TrackerApp.Core
     public class SportypalHelper
     {
         #region Private Fields
-        private const string sportypalLoginURL = "https://sportypal.com/Login";
-        private const string sportypalUploadURL = "https://sportypal.com/Upload/Manual";
+        private readonly string sportypalLoginURL = (Environment.GetEnvironmentVariable("SPORTYPAL_URL") ?? "https://sportypal.com") + "/Login";
+        private readonly string sportypalUploadURL = (Environment.GetEnvironmentVariable("SPORTYPAL_URL") ?? "https://sportypal.com") + "/Upload/Manual";
 
         /// <summary>
         /// A new container is created for each upload. Sharing it between the login and upload

@@ -11,6 +11,7 @@ using System.Text;
 using System.Linq;
 using Plugin.Geolocator.Abstractions;
 using System;
+using Point = TrackerApp.Models.Point;
 
 namespace TrackerApp.Core
 {

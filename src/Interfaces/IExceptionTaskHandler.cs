@@ -9,6 +9,6 @@ namespace TrackerApp.Interfaces
         /// <summary>
         /// Runs an HTTP call, may offer retryAction on failure.
         /// </summary>
-        Task<HttpResponseMessage> ExecuteInExceptionWrapper(Func<Task<HttpResponseMessage>> task, System.Action retryAction, bool showMessage);
+        Task<HttpResponseMessage> ExecuteInExceptionWrapper(Func<Task<HttpResponseMessage>> task, System.Action retryAction = null, bool showMessage = true);
     }
 }

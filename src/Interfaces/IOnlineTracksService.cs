@@ -58,6 +58,11 @@ namespace TrackerApp.Interfaces
         Task<TrackViewModel> GetWorkout(int id);
 
         /// <summary>
+        /// Delete workout by id
+        /// </summary>
+        Task<bool> DeleteWorkout(int id);
+
+        /// <summary>
         /// Ends the account session.
         /// </summary>
         Task Logout();

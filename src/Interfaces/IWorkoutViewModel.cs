@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TrackerApp.Core;
+using TrackerApp.Models;
 using TrackerApp.ViewModels;
 
 namespace TrackerApp.Interfaces

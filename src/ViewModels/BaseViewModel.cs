@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using Xamarin.Forms;
 using TrackerApp.Core;
+using Container = TrackerApp.Core.Container;
 
 namespace TrackerApp.ViewModels
 {

@@ -14,6 +14,8 @@ namespace TrackerApp.ViewModels
         public bool showEditMode;
         private string search;
         private Command editCommad;
+        private Command selectAllCommand;
+        private Command deleteCommand;
         private List<UploadedWorkoutInfo> onlineTracks;
         private List<UploadedWorkoutInfo> filteredOnlineTracks;
         private readonly IOnlineTracksService tracksService;
@@ -155,6 +157,73 @@ namespace TrackerApp.ViewModels
                 }
 
                 return this.editCommad;
+            }
+        }
+
+        public Command SelectAllCommand
+        {
+            get
+            {
+                if (this.selectAllCommand == null)
+                {
+                    // Only the tracks the search shows are selected.
+                    this.selectAllCommand = new Command(() =>
+                    {
+                        if (this.FilteredOnlineTracks == null)
+                        {
+                            return;
+                        }
+
+                        foreach (var track in this.FilteredOnlineTracks)
+                        {
+                            track.IsSelected = true;
+                        }
+                    });
+                }
+
+                return this.selectAllCommand;
+            }
+        }
+
+        public Command DeleteCommand
+        {
+            get
+            {
+                if (this.deleteCommand == null)
+                {
+                    this.deleteCommand = new Command(async () =>
+                    {
+                        if (this.onlineTracks == null)
+                        {
+                            return;
+                        }
+
+                        this.IsInitializing = true;
+                        var deleted = new List<UploadedWorkoutInfo>();
+                        try
+                        {
+                            // A track leaves the list only when the account deleted it.
+                            foreach (var track in this.onlineTracks.Where(tr => tr.IsSelected).ToList())
+                            {
+                                if (await this.tracksService.DeleteWorkout(track.Track.Id))
+                                {
+                                    deleted.Add(track);
+                                }
+                            }
+                        }
+                        finally
+                        {
+                            this.IsInitializing = false;
+                        }
+
+                        // A new list, so the page sees a new source even when no search is set
+                        // (the filtered list is then the same instance as onlineTracks).
+                        this.onlineTracks = this.onlineTracks.Except(deleted).ToList();
+                        this.FilterWorkouts();
+                    });
+                }
+
+                return this.deleteCommand;
             }
         }
 

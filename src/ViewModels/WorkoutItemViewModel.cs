@@ -10,6 +10,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using TrackerApp.Core;
+using Container = TrackerApp.Core.Container;
 using TrackerApp.Interfaces;
 using TrackerApp.Models;
 using TrackerApp.Views;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using TrackerApp.Core;
-using TrackerApp.CustomViews;
 using TrackerApp.Data;
 using TrackerApp.Interfaces;
 using TrackerApp.Models;

@@ -3,8 +3,6 @@ using Rg.Plugins.Popup.Extensions;
 using TrackerApp.Controls;
 using TrackerApp.Core;
 using TrackerApp.Interfaces;
-using TrackerApp.Model;
-using TrackerApp.Persistence;
 using TrackerApp.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

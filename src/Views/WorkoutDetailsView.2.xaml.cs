@@ -4,8 +4,7 @@ using Microcharts;
 using Microcharts.Forms;
 using SkiaSharp;
 using TrackerApp.Helper;
-using TrackerApp.Enums;
-using TrackerApp.Services;
+using TrackerApp.Models;
 using TrackerApp.Storage;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
@@ -15,14 +14,8 @@ using Position = Xamarin.Forms.Maps.Position;
 
 namespace TrackerApp.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class WorkoutDetailsView : ContentPage
 	{
-		public WorkoutDetailsView ()
-		{
-			InitializeComponent ();
-		}
-
 		/// <summary>
 		/// Only adds a route when the workout has stored points; with none, the map is left
 		/// untouched and no region is set.

@@ -1,9 +1,7 @@
 using Plugin.StoreReview;
 using System;
 using TrackerApp.Controls;
-using TrackerApp.Helpers;
 using TrackerApp.Models;
-using TrackerApp.Service;
 using TrackerApp.ViewModels;
 
 using Xamarin.Forms;
@@ -11,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TrackerApp.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WorkoutDetailsView : ContentPage
     {
         private DataTemplate CreateSplitItemTemplate()

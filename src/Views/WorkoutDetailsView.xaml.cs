@@ -14,6 +14,7 @@ namespace TrackerApp.Views
 		public WorkoutDetailsView()
 		{
 			InitializeComponent();
+			splitsList.ItemTemplate = CreateSplitItemTemplate();
 
 			var viewmodel = Container.Resolve<WorkoutItemViewModel>();
 			BindingContext = viewmodel;
