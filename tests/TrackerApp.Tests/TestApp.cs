@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using Plugin.Geolocator;
+using Rg.Plugins.Popup.Services;
 using TrackerApp.Core;
 using TrackerApp.Host;
 using Xamarin.Forms;
@@ -30,6 +31,10 @@ namespace TrackerApp.Tests
         public TestApp()
         {
             answers.Clear();
+            while (PopupNavigation.Instance.PopupStack.Count > 0)
+            {
+                PopupNavigation.Instance.PopAsync();
+            }
             Folder = Directory.CreateTempSubdirectory("trackerapp").FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
             CrossGeolocator.Current = new GeolocatorImplementation();
