@@ -34,5 +34,36 @@ namespace TrackerApp.Tests
             Assert.Equal(147, TestApp.Resolve<IRepository<Workout>>().GetAll().Single().Calories);
             Assert.Equal("1", settings.Version);
         }
+
+        [Theory]
+        [InlineData(WorkoutType.Cycling, 9, 147)]
+        [InlineData(WorkoutType.Cycling, 31, 210)]
+        [InlineData(WorkoutType.Cycling, 33, 663)]
+        [InlineData(WorkoutType.Walking, 8.3, 399)]
+        [InlineData(WorkoutType.Hiking, 5, 336)]
+        [InlineData(WorkoutType.Running, 21, 966)]
+        [InlineData(WorkoutType.Other, 10, 210)]
+        public void RecalculationTakesTheMetOfTypeAndSpeed(WorkoutType type, double averageSpeed, int calories)
+        {
+            using var test = new TestApp();
+            Preferences.Set("Weight", 80f);
+            new TrackerDatabase().Connection.Insert(new Workout { Type = type, AverageSpeed = averageSpeed, Duration = TimeSpan.FromMinutes(30) });
+
+            test.Start();
+
+            // 30 min x MET x 3.5 x 80 kg / 200 = 42 x MET, cut to whole calories
+            Assert.Equal(calories, TestApp.Resolve<IRepository<Workout>>().GetAll().Single().Calories);
+        }
+
+        [Fact]
+        public void RunCounterWrapsAfterHundred()
+        {
+            using var test = new TestApp();
+            Preferences.Set("RunCount", 100);
+
+            test.Start();
+
+            Assert.Equal(1, TestApp.Resolve<ISettings>().RunCount);
+        }
     }
 }
