@@ -89,10 +89,12 @@ namespace TrackerApp.Core
                         DownloadStatusChanged?.Invoke(true);
                         var myWorkouts = await onlineTracksService.GetWorkouts(async () => await syncWorkouts());
 
-                       // A null list means the request failed; the status stays "started" because
-                       // the return skips the closing invoke.
+                       // A null list means the request failed; the download ends there.
                        if (myWorkouts == null)
+                       {
+                            DownloadStatusChanged?.Invoke(false);
                             return;
+                       }
 
                         // Only workouts not already stored locally are fetched, so a repeated sync
                         // does not duplicate rows.
@@ -167,6 +169,8 @@ namespace TrackerApp.Core
                 { 
                     Description = workout.Description,
                     TrackType = workout.Type.ToString(),
+                    StartTime = workout.Started,
+                    StopTime = workout.Stopped,
                     Points = workout.Points.Select(p => new PointViewModel()
                     {
                         Elevation = (decimal)p.Altitude,

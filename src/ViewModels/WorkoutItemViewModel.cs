@@ -722,6 +722,12 @@ namespace TrackerApp.ViewModels
             // success is acted on; every other result returns without a message.
             action += async (object sender, UploadResultType e) =>
             {
+                // NA only says the upload is running; the outcome comes after it.
+                if (e == UploadResultType.NA)
+                {
+                    return;
+                }
+
                 this.IsInitializing = false;
                 service.UploadStatusChanged -= action;
                 switch (e)
