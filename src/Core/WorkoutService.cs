@@ -377,7 +377,7 @@ namespace TrackerApp.Core
             {
                 // Replace swaps commas for dots so cultures with decimal commas still give valid
                 // coordinates; altitude is cut to whole meters.
-                data.AddRange(UTF8Encoding.UTF8.GetBytes(string.Format("<trkpt lat=\"{0}\" lon=\"{1}\">\r\n<ele>{2}</ele>\r\n<time>{3}</time>\r\n</trkpt>", item.Latitude, item.Longitude, (int)item.Altitude, item.Timestamp.ToString("yyyy-MM-ddTHH:mm:ssZ")).Replace(",", ".")));
+                data.AddRange(UTF8Encoding.UTF8.GetBytes(string.Format("<trkpt lat=\"{0}\" lon=\"{1}\">\r\n<ele>{2}</ele>\r\n<time>{3}</time>\r\n</trkpt>", item.Latitude, item.Longitude, (int)item.Altitude, item.Timestamp.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")).Replace(",", ".")));
             }
             data.AddRange(UTF8Encoding.UTF8.GetBytes("</trkseg>\r\n</trk>\r\n</gpx>"));
 
@@ -392,9 +392,8 @@ namespace TrackerApp.Core
 "<?xml version=\"1.0\" encoding=\"utf-8\"?><gpx version=\"1.0\" creator=\"TrackerApp\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns=\"http://www.topografix.com/GPX/1/0\" xsi:schemaLocation=\"http://www.topografix.com/GPX/1/0 http://www.topografix.com/GPX/1/0/gpx.xsd\">\r\n<trk>\r\n<name>TrackerApp</name>\r\n<desc>The track description</desc>\r\n<trkseg>"));
             foreach (var item in workout.Points)
             {
-                // The time is local DateTime with a literal Z, so non-UTC values are written as if
-                // they were UTC.
-                data.AddRange(UTF8Encoding.UTF8.GetBytes(string.Format("<trkpt lat=\"{0}\" lon=\"{1}\">\r\n<ele>{2}</ele>\r\n<time>{3}</time>\r\n</trkpt>", item.Latitude, item.Longitude, (int)item.Altitude, item.DateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")).Replace(",", ".")));
+                // GPX times are UTC: the stored local DateTime is converted before the literal Z.
+                data.AddRange(UTF8Encoding.UTF8.GetBytes(string.Format("<trkpt lat=\"{0}\" lon=\"{1}\">\r\n<ele>{2}</ele>\r\n<time>{3}</time>\r\n</trkpt>", item.Latitude, item.Longitude, (int)item.Altitude, item.DateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")).Replace(",", ".")));
             }
             data.AddRange(UTF8Encoding.UTF8.GetBytes("</trkseg>\r\n</trk>\r\n</gpx>"));
 

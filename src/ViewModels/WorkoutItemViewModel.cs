@@ -156,13 +156,16 @@ namespace TrackerApp.ViewModels
                         // The handler is unsubscribed before subscribing, so opening the popup
                         // several times registers DoAction only once. Without this, one choice
                         // would run the action once per open.
+                        // Only the popup opened here is listened to, so a choice in another item's
+                        // popup does not reach this item.
+                        var popup = new ActionsPopUp();
                         MessagingCenter.Unsubscribe<ActionsPopUp, string>(this, "Action");
-                        MessagingCenter.Subscribe<ActionsPopUp, string>(this, "Action", this.DoAction);
+                        MessagingCenter.Subscribe<ActionsPopUp, string>(this, "Action", this.DoAction, popup);
 
                         try
                         {
                             var navigationService = Container.Resolve<INavigation>();
-                            await navigationService.PushPopupAsync(new ActionsPopUp());
+                            await navigationService.PushPopupAsync(popup);
                         }
                         catch { }
                     });
