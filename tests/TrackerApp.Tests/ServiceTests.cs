@@ -49,7 +49,7 @@ namespace TrackerApp.Tests
             var start = new DateTime(2024, 5, 1, 8, 0, 0);
             await online.Upload(Online.Track("Hills", start, 100, 150, 120));
 
-            var workout = (await online.GetWorkout(online.GetWorkouts(null).Result.Single().Id)).ToModel();
+            var workout = (await online.GetWorkout((await online.GetWorkouts(null)).Single().Id)).ToModel();
 
             // 2 x 0.01° of longitude on the equator = 2 x 1.112 km in 20 minutes
             Assert.Equal(2224, Math.Round(workout.Distance));
