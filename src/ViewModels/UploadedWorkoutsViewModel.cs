@@ -42,10 +42,9 @@ namespace TrackerApp.ViewModels
                     this.onlineTracks = result.Result.Select(tr => new UploadedWorkoutInfo(tr)).OrderByDescending(tr => tr.LocalDate).ToList();
                     Device.BeginInvokeOnMainThread(() =>
                         {
-                            // Only the list is announced; filteredOnlineTracks is still null at
-                            // this point, so the getter builds it now from the loaded tracks and
-                            // the current search text.
-                            this.OnPropertyChanged("FilteredOnlineTracks");
+                            // The list and its count are announced; the getter builds the list
+                            // from the loaded tracks and the current search text.
+                            this.FilterWorkouts();
                         });
                 }
                 finally

@@ -181,7 +181,8 @@ namespace TrackerApp.Tests
             var page = new UploadedWorkoutsView { BindingContext = new UploadedWorkoutsViewModel(online) };
             var model = (UploadedWorkoutsViewModel)page.BindingContext;
             var list = page.FindByName<ListView>("list");
-            TestApp.WaitFor(() => (list.ItemsSource as List<UploadedWorkoutInfo>)?.Count == 3);
+            var count = ((Grid)page.Content).Children.OfType<StackLayout>().Single().Children.OfType<Label>().Single();
+            TestApp.WaitFor(() => (list.ItemsSource as List<UploadedWorkoutInfo>)?.Count == 3 && count.Text == "3 workouts");
             model.Search = "MORNING";
             Assert.Equal(new[] { "Morning ride", "Morning run" }, ((List<UploadedWorkoutInfo>)list.ItemsSource).Select(t => t.Track.Description));
             model.EditCommad.Execute(null);
