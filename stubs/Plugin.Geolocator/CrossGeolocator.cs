@@ -21,7 +21,9 @@ namespace Plugin.Geolocator
     /// <summary>
     /// Gives out, while listening, one fix every TRACKER_GPS_INTERVAL_MS milliseconds (default 1000) from the file
     /// named by TRACKER_GPS_TRACK (lines of <c>latitude,longitude,altitude,speed_m_per_s,accuracy_m</c>), each stamped
-    /// with the time it is given out. Listening again carries on where it stopped; after the last line it gives no more.
+    /// with the time it is given out. A fix closer than the minimum distance to the last one given out is skipped, as a
+    /// phone gives none until it has moved that far; the first fix after listening starts is always given. Listening
+    /// again carries on where it stopped; after the last line it gives no more.
     /// </summary>
     public class GeolocatorImplementation : IGeolocator
     {
@@ -32,6 +34,8 @@ namespace Plugin.Geolocator
         int interval;
         Timer timer;
         int generation;
+        double minimumDistance;
+        Position last;
 
         public event EventHandler<PositionEventArgs> PositionChanged;
 
@@ -67,6 +71,8 @@ namespace Plugin.Geolocator
                     this.next = 0;
                 }
 
+                this.minimumDistance = minimumDistance;
+                this.last = null;
                 this.interval = int.TryParse(Environment.GetEnvironmentVariable("TRACKER_GPS_INTERVAL_MS"), NumberStyles.Integer, CultureInfo.InvariantCulture, out var ms) ? ms : 1000;
                 this.timer?.Dispose();
                 this.generation++;
@@ -89,7 +95,7 @@ namespace Plugin.Geolocator
         }
 
         /// <summary>
-        /// Gives out the next fix, then sets the timer for the one after, so fixes never overlap.
+        /// Gives out the next fix unless it is skipped, then sets the timer for the one after, so fixes never overlap.
         /// </summary>
         void Tick(object state)
         {
@@ -109,9 +115,20 @@ namespace Plugin.Geolocator
                     Accuracy = fix[4],
                     Timestamp = DateTimeOffset.Now
                 };
+                if (this.last != null && this.last.CalculateDistance(position) * 1000 < this.minimumDistance)
+                {
+                    position = null;
+                }
+                else
+                {
+                    this.last = position;
+                }
             }
 
-            this.PositionChanged?.Invoke(this, new PositionEventArgs(position));
+            if (position != null)
+            {
+                this.PositionChanged?.Invoke(this, new PositionEventArgs(position));
+            }
 
             lock (this.sync)
             {

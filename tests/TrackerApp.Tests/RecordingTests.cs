@@ -146,6 +146,24 @@ namespace TrackerApp.Tests
         }
 
         [Fact]
+        public void AMovementThresholdAboveTheSpacingOfTheFixesRecordsFewer()
+        {
+            using var test = new TestApp();
+            Preferences.Set("Version", "1");
+            // 11 m apart (0.0001°): with 25 m only every third fix is given out
+            test.UseTrack(40, Enumerable.Range(1, 7).Select(i => Fix(50 + i * 0.0001, i)).ToArray());
+            test.Start();
+            var recorded = CountFixes();
+            var home = HomeTests.OpenHome("2");
+
+            ((SettingsViewModel)TestApp.Resolve<TabbedPage>().Children[3].BindingContext).MovementThreshold = 25;
+            home.StartWorkoutCommand.Execute(null);
+            TestApp.WaitFor(() => recorded() == 3);
+
+            Assert.Equal(new[] { 1d, 4, 7 }, home.WorkoutViewModel.Points.Select(p => p.Altitude));
+        }
+
+        [Fact]
         public void KalmanFilterTakesTheFirstFixAndIsPulledLessByALessAccurateOne()
         {
             var accurate = new KalmanFilter(3);

@@ -68,7 +68,7 @@ namespace TrackerApp.Tests
 
         /// <summary>
         /// Writes a GPS track file for the GPS stand-in and points it there, one fix every
-        /// intervalMs.
+        /// intervalMs, with no movement threshold (the tracks' fixes stand still or lie a few meters apart).
         /// </summary>
         public void UseTrack(int intervalMs, params string[] fixes)
         {
@@ -76,6 +76,7 @@ namespace TrackerApp.Tests
             File.WriteAllLines(path, fixes);
             Environment.SetEnvironmentVariable("TRACKER_GPS_TRACK", path);
             Environment.SetEnvironmentVariable("TRACKER_GPS_INTERVAL_MS", intervalMs.ToString());
+            Xamarin.Essentials.Preferences.Set("MovementThreshold", 0);
         }
 
         public static void WaitFor(Func<bool> condition, int timeoutMs = 10000)
