@@ -165,20 +165,7 @@ namespace TrackerApp.Core
                 StatusChanged(this, UploadResultType.NA);
 
                 // Upload
-                var result = await tracksService.Upload(new TrackBindingModel()
-                { 
-                    Description = workout.Description,
-                    TrackType = workout.Type.ToString(),
-                    StartTime = workout.Started,
-                    StopTime = workout.Stopped,
-                    Points = workout.Points.Select(p => new PointViewModel()
-                    {
-                        Elevation = (decimal)p.Altitude,
-                        Latitude = (decimal)p.Latitude,
-                        Longitude = (decimal)p.Longitude,
-                        TimeUtc = p.Timestamp.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")
-                    })
-                });
+                var result = await tracksService.Upload(GetTrack(workout));
 
                 // Upload result
                 StatusChanged(this, result ? UploadResultType.UploadSuccess : UploadResultType.WorkoutError);
@@ -200,10 +187,45 @@ namespace TrackerApp.Core
             }       
         }
 
+        private TrackBindingModel GetTrack(WorkoutViewModel workout)
+        {
+            return new TrackBindingModel()
+            { 
+                Description = workout.Description,
+                TrackType = workout.Type.ToString(),
+                StartTime = workout.Started,
+                StopTime = workout.Stopped,
+                Points = workout.Points.Select(p => new PointViewModel()
+                {
+                    Elevation = (decimal)p.Altitude,
+                    Latitude = (decimal)p.Latitude,
+                    Longitude = (decimal)p.Longitude,
+                    TimeUtc = p.Timestamp.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")
+                })
+            };
+        }
+
+        public Task<string> Share(WorkoutViewModel workout)
+        {
+            return ShareTrack(GetTrack(workout));
+        }
+
         /// <summary>
         /// Returns the text produced by the service's Share call for the track.
         /// </summary>
-        public async Task<string> Share(IWorkout workout)
+        public Task<string> Share(IWorkout workout)
+        {
+            return ShareTrack(new TrackBindingModel()
+            {
+                Description = workout.Description,
+                TrackType = workout.Type.ToString(),
+                StartTime = workout.StartTime,
+                StopTime = workout.StopTime,
+                Points = workout.Points.Select(p => new PointViewModel() { Latitude = (decimal)p.Latitude, Longitude = (decimal)p.Longitude, TimeUtc = p.DateTime.ToUniversalTime().ToString("o"), Elevation = (decimal)p.Altitude })
+            });
+        }
+
+        private async Task<string> ShareTrack(TrackBindingModel track)
         {
             var accessToken = string.Empty;
 
@@ -214,14 +236,7 @@ namespace TrackerApp.Core
                 accessToken = settings.Token;
 
             // Upload
-            var result = await tracksService.Share(new TrackBindingModel()
-            {
-                Description = workout.Description,
-                TrackType = workout.Type.ToString(),
-                StartTime = workout.StartTime,
-                StopTime = workout.StopTime,
-                Points = workout.Points.Select(p => new PointViewModel() { Latitude = (decimal)p.Latitude, Longitude = (decimal)p.Longitude, TimeUtc = p.DateTime.ToUniversalTime().ToString("o"), Elevation = (decimal)p.Altitude })
-            }, accessToken);
+            var result = await tracksService.Share(track, accessToken);
 
             return result;
         }

@@ -20,6 +20,7 @@ namespace TrackerApp.Interfaces
         Task ShowLoginView(Action loginClosed);
         void Export(WorkoutViewModel workout, string FileName);
         Task Upload(WorkoutViewModel workout);
+        Task<string> Share(WorkoutViewModel workout);
         Task<string> Share(IWorkout workout);
         Task Save(WorkoutViewModel workout);
         void SaveDescription(WorkoutItemViewModel workout);

@@ -785,6 +785,8 @@ namespace TrackerApp.ViewModels
         
         async void Share(object o)
         {
+            string gpxContent = await Container.Resolve<IWorkoutService>().Share(workoutViewModel);
+            await Xamarin.Essentials.Share.RequestAsync(new ShareTextRequest { Text = gpxContent, Title = "Track My Trails Workout" });
             RefreshCommands();
 
             await Application.Current.MainPage.DisplayAlert(IsWatch ? " " : "Track My Trails", "Share completed!", "OK");

@@ -100,8 +100,13 @@ namespace TrackerApp.Tests
             TestApp.WaitFor(() => test.Printed.Contains("share: "));
             Assert.EndsWith($": {service.Urls.First()}/TrackerService/Track/Shared/1", test.Printed.Trim());
             Assert.Empty(Online.Modals);
+            item.ContinueCommand.Execute(item);
+            TestApp.WaitFor(() => Online.Modals.LastOrDefault() is HomeView);
+            TestApp.Resolve<HomeViewModel>().ShareWorkoutCommand.Execute(null);
+            TestApp.WaitFor(() => test.Printed.Contains("Share completed!"));
+            Assert.Contains($"share: Track My Trails Workout: {service.Urls.First()}/TrackerService/Track/Shared/2", test.Printed);
             await TestApp.Resolve<IOnlineTracksService>().Login(TrackerServiceApp.SharingUser, TrackerServiceApp.SharingPassword);
-            Assert.Equal("Hill run", (await TestApp.Resolve<IOnlineTracksService>().GetWorkouts(null)).Single().Description);
+            Assert.Equal(new[] { "Hill run", "Hill run" }, (await TestApp.Resolve<IOnlineTracksService>().GetWorkouts(null)).Select(t => t.Description));
         }
 
         [Fact]
