@@ -502,7 +502,7 @@ namespace TrackerApp.ViewModels
         {
 #if UNIVIEW
             if (!await workoutViewModel.GpsService.CheckPermissions(Plugin.Permissions.Abstractions.Permission.LocationAlways)) return;
-            await Application.Current.MainPage.Navigation.PushAsync(new NavigationPage(new Views.MapView()));
+            await Application.Current.MainPage.Navigation.PushModalAsync(new NavigationPage(new Views.MapView()));
 #endif
         }
 

@@ -84,7 +84,7 @@ namespace TrackerApp.Tests
             TestApp.WaitFor(() => recorded() == 3);
             home.LiveMapCommand.Execute(null);
 
-            var page = (NavigationPage)Application.Current.MainPage.Navigation.NavigationStack.Last();
+            var page = (NavigationPage)Application.Current.MainPage.Navigation.ModalStack.Last();
             var map = Assert.IsType<MapView>(page.CurrentPage).FindByName<Map>("map");
             Assert.Equal(MapType.Satellite, map.MapType);
             Assert.Equal(3, Assert.IsType<Polyline>(map.MapElements.Single()).Geopath.Count);
