@@ -764,6 +764,8 @@ namespace TrackerApp.ViewModels
         void Reset(object o)
         {
             workoutViewModel.Reset();
+            settings.SerializeWorkout(new Workout());
+            workoutViewModel.Map?.MapElements.Clear();
             RefreshCommands();
         }
         bool CanReset(object o)

@@ -118,6 +118,12 @@ namespace TrackerApp.Tests
             Assert.Same(home, Assert.IsType<HomeView>(Modals[0]).BindingContext);
             Assert.Equal(WorkoutType.Cycling, home.WorkoutType);
             Assert.True(workout.Duration >= TimeSpan.FromMinutes(13));
+
+            Tap(home.StopWorkoutCommand);
+            TestApp.WaitFor(() => test.Printed.Contains("alert: Save: Do you want to save this workout?"));
+            Tap(home.ResetWorkoutCommand);
+            test.Start();
+            Assert.Equal((0, 0), (Modals.Count, TestApp.Resolve<WorkoutViewModel>().Points.Count));
         }
 
         [Fact]
