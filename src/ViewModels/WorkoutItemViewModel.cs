@@ -79,7 +79,7 @@ namespace TrackerApp.ViewModels
             {
                 if (deleteCommand == null)
                 {
-                    deleteCommand = new Command(Delete);
+                    deleteCommand = new Command(o => Delete(o));
                 }
                 return deleteCommand;
             }
@@ -200,7 +200,11 @@ namespace TrackerApp.ViewModels
                     ContinueCommand.Execute(this);
                     break;
                 case "Delete":
-                    DeleteCommand.Execute(this);
+                    // The details page closes only after the user confirmed the delete.
+                    if (!await Delete(this))
+                    {
+                        break;
+                    }
 
                     try
                     {
@@ -913,7 +917,7 @@ namespace TrackerApp.ViewModels
             return true;
         }
 
-        async void Delete(object o)
+        async Task<bool> Delete(object o)
         {
             // Nothing is deleted unless the user confirms. IsBusy is reset in finally, even if the
             // delete throws.
@@ -928,7 +932,9 @@ namespace TrackerApp.ViewModels
                 {
                     IsBusy = false;
                 }
+                return true;
             }
+            return false;
         }
 
         void Load(object o)

@@ -192,12 +192,19 @@ namespace TrackerApp.Tests
             Store(Route(DateTime.Now.AddHours(-1)));
             test.Start();
             var list = TestApp.Resolve<WorkoutListViewModel>();
+            Tap(list.Workouts[0].ShowDetailsCommand, list.Workouts[0]);
+            TestApp.WaitFor(() => Modals.Count == 1);
+            Tap(list.Workouts[0].ActionsCommand);
+            Tap(((ActionsPopUp)PopupNavigation.Instance.PopupStack.Single()).ActionCommand, "Delete");
+            Assert.Equal(2, list.Workouts.Count);
+            Assert.Single(Modals);
 
             Tap(list.Workouts[0].ActionsCommand);
             var popup = Assert.IsType<ActionsPopUp>(PopupNavigation.Instance.PopupStack.Single());
             TestApp.Answer("y");
             Tap(popup.ActionCommand, "Delete");
             Assert.Empty(PopupNavigation.Instance.PopupStack);
+            TestApp.WaitFor(() => Modals.Count == 0);
             Assert.Contains("alert: Delete workout", test.Printed);
             var item = list.Workouts.Single();
             Assert.Equal(kept.Id, ((Workout)item.Workout).Id);
