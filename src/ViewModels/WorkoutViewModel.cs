@@ -862,8 +862,7 @@ namespace TrackerApp.ViewModels
                 autoPauseTimer.Change(0, Timeout.Infinite);
             }
             stopped = DateTime.Now;
-            // Throws if Stop is called before the duration timer was ever created.
-            durationTimer.Change(0, Timeout.Infinite);
+            durationTimer?.Change(0, Timeout.Infinite);
             RefreshWorkout();
         }
 

@@ -74,6 +74,8 @@ namespace TrackerApp.Tests
             var recorded = CountFixes();
             var home = HomeTests.OpenHome("2");
             var workout = home.WorkoutViewModel;
+            // Stopped before any start listened, as after a start with location off.
+            workout.Stop();
             home.StartWorkoutCommand.Execute(null);
             TestApp.WaitFor(() => recorded() >= 3);
 
