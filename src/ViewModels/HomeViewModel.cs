@@ -707,7 +707,12 @@ namespace TrackerApp.ViewModels
                         {
                             Container.Resolve<IForegroundService>().StopService();
                         }
-                    } catch { }
+                    } catch (Exception e)
+                    {
+                        Crashes.TrackError(e);
+
+                        await dialogMessage.DisplayAlert(IsWatch ? " " : "Save", "Your workout couldn't be saved. Please try again.", false);
+                    }
                     finally
                     {
                         IsInitializing = false;

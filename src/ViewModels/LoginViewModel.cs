@@ -64,10 +64,14 @@ namespace TrackerApp.ViewModels
                         bool result = false;
 
                         // The finally resets the busy flag even if Login throws; the exception
-                        // itself still escapes the command.
+                        // is shown as an error instead of escaping the command.
                         try
                         {
                             result = await this.service.Login(UserName, Password);
+                        }
+                        catch
+                        {
+                            await this.dialogMessage.DisplayAlert("Error", "Something went wrong, please try again.", false);
                         }
                         finally
                         {
@@ -150,6 +154,10 @@ namespace TrackerApp.ViewModels
                                 FirstName = this.FirstName,
                                 LastName = this.LastName
                             });
+                        }
+                        catch
+                        {
+                            await this.dialogMessage.DisplayAlert("Error", "Something went wrong, please try again.", false);
                         }
                         finally
                         {
