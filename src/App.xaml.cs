@@ -136,8 +136,8 @@ namespace TrackerApp
         }
 
         /// <summary>
-        /// Maps workout type and average speed to a MET value. Types without a table, and any speed
-        /// no branch returns for, fall through to 5.
+        /// Maps workout type and average speed to a MET value. Types without a table fall through
+        /// to 5.
         /// </summary>
         private Double GetMetIndex(Workout track)
         {
@@ -153,7 +153,7 @@ namespace TrackerApp
                     return 8;
                 else if (track.AverageSpeed < 25.4)
                     return 10;
-                else if (track.AverageSpeed < 30.4)
+                else if (track.AverageSpeed <= 32)
                     return 12;
                 else if (track.AverageSpeed > 32)
                     return 15.8;

@@ -328,8 +328,8 @@ namespace TrackerApp.ViewModels
             DrawWorkout();
         }
         /// <summary>
-        /// Returns a MET value from the activity type and average speed in km/h. Types or speeds
-        /// not covered by a table, such as cycling between 30.4 and 32, fall through to 5.0.
+        /// Returns a MET value from the activity type and average speed in km/h. Types not covered
+        /// by a table fall through to 5.0.
         /// </summary>
         private double GetMetIndex(Models.Workout track)
         {
@@ -355,7 +355,7 @@ namespace TrackerApp.ViewModels
                 {
                     return 10.0;
                 }
-                else if (track.AverageSpeed < 30.4)
+                else if (track.AverageSpeed <= 32)
                 {
                     return 12.0;
                 }

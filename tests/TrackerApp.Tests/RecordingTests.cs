@@ -239,7 +239,7 @@ namespace TrackerApp.Tests
         }
 
         [Theory]
-        [InlineData(WorkoutType.Cycling, 31, 183)]
+        [InlineData(WorkoutType.Cycling, 31, 441)]
         [InlineData(WorkoutType.Cycling, 33, 580)]
         [InlineData(WorkoutType.Walking, 8.5, 349)]
         [InlineData(WorkoutType.Running, 21, 845)]

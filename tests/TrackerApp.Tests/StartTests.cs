@@ -37,7 +37,7 @@ namespace TrackerApp.Tests
 
         [Theory]
         [InlineData(WorkoutType.Cycling, 9, 147)]
-        [InlineData(WorkoutType.Cycling, 31, 210)]
+        [InlineData(WorkoutType.Cycling, 31, 504)]
         [InlineData(WorkoutType.Cycling, 33, 663)]
         [InlineData(WorkoutType.Walking, 8.3, 399)]
         [InlineData(WorkoutType.Hiking, 5, 336)]
