@@ -13,12 +13,19 @@ namespace TrackerApp.Controls
 		/// </summary>
 		private double defaultScreenWidth=480;
 
+		private bool isScaled;
+
 		/// <summary>
-		/// Scaling runs every time the parent is set, so re-parenting multiplies sizes again.
+		/// Scaling runs the first time the parent is set, so re-parenting does not multiply sizes again.
 		/// </summary>
 		protected override void OnParentSet()
 		{
 			base.OnParentSet();
+			if (isScaled)
+			{
+				return;
+			}
+			isScaled = true;
 			FontSize = FontSize * (App.ScreenWidth / defaultScreenWidth);
 			// -1 means no height request; scaling it would give a bogus negative height.
 			if (HeightRequest != -1)

@@ -13,9 +13,16 @@ namespace TrackerApp.Controls
 		/// </summary>
 		private double defaultScreenWidth=480;
 
+		private bool isScaled;
+
 		protected override void OnParentSet()
 		{
 			base.OnParentSet ();
+			if (isScaled)
+			{
+				return;
+			}
+			isScaled = true;
 			IconSize = IconSize * (App.ScreenWidth / defaultScreenWidth);
 		}
 	}

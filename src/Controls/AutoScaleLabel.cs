@@ -14,9 +14,16 @@ namespace TrackerApp.Controls
 		/// </summary>
 		private double defaultScreenWidth=480;
 
+		private bool isScaled;
+
 		protected override void OnParentSet()
 		{
 			base.OnParentSet();
+			if (isScaled)
+			{
+				return;
+			}
+			isScaled = true;
 			FontSize = FontSize * (App.ScreenWidth / defaultScreenWidth);
 		}
 	}

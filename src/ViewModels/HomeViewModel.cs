@@ -260,7 +260,7 @@ namespace TrackerApp.ViewModels
             get
             {
                 if (settings.UnitsInMetric)
-                    return string.Format("{0} m", (workoutViewModel.Climbed.ToString() ?? "0"));
+                    return string.Format("{0} m", (double.IsNaN(workoutViewModel.Climbed) ? "0" : workoutViewModel.Climbed.ToString()));
                 else
                     return string.Format("{0} ft", (double.IsNaN(workoutViewModel.Climbed) ? "0" : (workoutViewModel.Climbed / MetersToFeet).ToString("0")));
             }
@@ -270,7 +270,7 @@ namespace TrackerApp.ViewModels
             get
             {
                 if (settings.UnitsInMetric)
-                    return string.Format("{0} m", (workoutViewModel.Descended.ToString() ?? "0"));
+                    return string.Format("{0} m", (double.IsNaN(workoutViewModel.Descended) ? "0" : workoutViewModel.Descended.ToString()));
                 else
                     return string.Format("{0} ft", (double.IsNaN(workoutViewModel.Descended) ? "0" : (workoutViewModel.Descended / MetersToFeet).ToString("0")));
             }

@@ -463,9 +463,10 @@ namespace TrackerApp.ViewModels
                     // The command is created once, on first access, and reused afterwards.
                     selectPeriodCommand = new Command(async () =>
                     {
-                        // The shared popup is resynced to this instance's period before showing,
-                        // since another instance may have changed it.
+                        // The shared popup is resynced to this instance's period and listener
+                        // before showing, since another instance may have changed them.
                         statsPopUp.SelectedIndex = SelectedIndex;
+                        statsPopUp.SetListener(this);
                         try
                         {
                             // Navigation failures are swallowed; the command then does nothing

@@ -32,8 +32,8 @@ namespace TrackerApp.ViewModels
             {
                 try
                 {
-                    // Reading Result rethrows a fault from GetWorkouts here, and finally still
-                    // ends initialization.
+                    // Reading Result rethrows a fault from GetWorkouts here; it is shown as an
+                    // error, and finally still ends initialization.
                     if (result.Result == null)
                     {
                         return;
@@ -46,6 +46,10 @@ namespace TrackerApp.ViewModels
                             // from the loaded tracks and the current search text.
                             this.FilterWorkouts();
                         });
+                }
+                catch
+                {
+                    Device.BeginInvokeOnMainThread(() => Core.Container.Resolve<IDialogMessage>().DisplayAlert("Error", "Something went wrong, please try again.", false));
                 }
                 finally
                 {

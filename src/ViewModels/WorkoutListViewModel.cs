@@ -130,9 +130,9 @@ namespace TrackerApp.ViewModels
         {
             try
             {
-                // Inserting at index 0 keeps the list newest first only if an added workout is
-                // never older than the ones already shown.
-                this.Workouts.Insert(0, new WorkoutItemViewModel(e.ChangedEntity, this.settings));
+                // Inserted after every newer workout, so an older imported one keeps the list
+                // newest first.
+                this.Workouts.Insert(this.Workouts.Count(w => w.StartTime > e.ChangedEntity.StartTime), new WorkoutItemViewModel(e.ChangedEntity, this.settings));
                 OnPropertyChanged(nameof(HasWorkouts));
                 Container.Resolve<StartViewModel>().Refresh();
             }

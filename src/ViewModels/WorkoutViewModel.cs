@@ -255,8 +255,9 @@ namespace TrackerApp.ViewModels
                 if (!double.IsNaN(point.Altitude))
                 {
                     elevation = Math.Round(point.Altitude, 0);
-                    // A stored min of 0 counts as unset, so the first real elevation replaces it.
-                    minElevation = minElevation > elevation ? elevation : minElevation == 0 ? elevation : minElevation;
+                    // A stored min of 0 counts as unset, so the first real elevation replaces it; a
+                    // zero reading leaves it as it is.
+                    minElevation = elevation == 0 ? minElevation : minElevation > elevation ? elevation : minElevation == 0 ? elevation : minElevation;
                     maxElevation = maxElevation < elevation ? elevation : maxElevation;
                     // A zero altitude reading is replaced by the previous point's altitude, and
                     // the stored point is patched to match.

@@ -24,7 +24,7 @@ namespace TrackerApp.Views
 		{
 			const int zoom = 200;
 
-			var connection = ConnectionHelper.NewSqLiteConnection();
+			using var connection = ConnectionHelper.NewSqLiteConnection();
 			var points = connection.GetPointsForWorkout(workout.Id);
 
 			if (points.Any())
