@@ -8,9 +8,9 @@ using TrackerApp.Models;
 namespace TrackerApp.Core
 {
     /// <summary>
-    /// Every setting is stored in Xamarin.Essentials Preferences under its property name, so
-    /// renaming a property changes its key and the value saved under the old name is no longer
-    /// read.
+    /// Every setting is stored in Xamarin.Essentials Preferences, the password in its SecureStorage,
+    /// under its property name, so renaming a property changes its key and the value saved under
+    /// the old name is no longer read.
     /// </summary>
     public class Settings : ISettings
     {
@@ -91,12 +91,12 @@ namespace TrackerApp.Core
         {
             get
             {
-                return Preferences.Get(nameof(Password), string.Empty);
+                return SecureStorage.GetAsync(nameof(Password)).Result ?? string.Empty;
             }
 
             set
             {
-                Preferences.Set(nameof(Password), value);
+                SecureStorage.SetAsync(nameof(Password), value).Wait();
             }
         }
 

@@ -221,6 +221,7 @@ namespace TrackerApp.Tests
             Assert.True(results.TryTake(out var second, 10000));
 
             Assert.Equal((UploadResultType.LoginError, UploadResultType.UploadSuccess), (first, second));
+            Assert.DoesNotContain("secret", System.IO.File.ReadAllText(System.IO.Path.Combine(test.Folder, "TrackerApp", "preferences.json")));
         }
 
         [Fact]
