@@ -15,10 +15,7 @@ namespace TrackerApp.Data
 
         event EventHandler<EntityChangedEventArgs<TEntity>> EntityDeleted;
 
-        /// <summary>
-        /// Returns Workout whatever TEntity is.
-        /// </summary>
-        List<Workout> GetAll();
+        List<TEntity> GetAll();
 
         TEntity GetById(int id);
 

@@ -26,11 +26,11 @@ namespace TrackerApp.Data
             this.connection = database.Connection;
         }
 
-        public List<Workout> GetAll()
+        public List<TEntity> GetAll()
         {
             lock (this.connection)
             {
-                return this.connection.GetAllWithChildren<Workout>();
+                return this.connection.GetAllWithChildren<TEntity>();
             }
         }
 

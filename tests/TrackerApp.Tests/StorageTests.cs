@@ -20,6 +20,7 @@ namespace TrackerApp.Tests
             Assert.True(repository.Add(workout));
             Assert.Equal(new[] { 47.1, 47.2 }, database.Connection.Table<Point>().Where(p => p.WorkoutId == workout.Id).Select(p => p.Latitude));
             Assert.Equal(new[] { 47.1, 47.2 }, repository.GetAll().Single().Points.Select(p => p.Latitude));
+            Assert.Equal(2, new Repository<Point>(database).GetAll().Count);
 
             Assert.True(repository.Delete(workout));
             Assert.Equal((0, 0), (database.Connection.Table<Workout>().Count(), database.Connection.Table<Point>().Count()));
