@@ -81,9 +81,8 @@ namespace TrackerApp.Core
             {
                 try
                 {
-                    // StartNew with an async lambda returns a Task of Task; only the outer task is
-                    // awaited, so exceptions thrown after the first await inside never reach the
-                    // catch below.
+                    // StartNew with an async lambda returns a Task of Task; Unwrap awaits the inner
+                    // one, so exceptions thrown after the first await inside reach the catch below.
                     await Task.Factory.StartNew(async () =>
                     {
                         DownloadStatusChanged?.Invoke(true);
@@ -129,7 +128,7 @@ namespace TrackerApp.Core
                         });
 
                         DownloadStatusChanged?.Invoke(false);
-                    });
+                    }).Unwrap();
                 }
                 catch
                 {
@@ -260,7 +259,7 @@ namespace TrackerApp.Core
             {
                 AverageSpeed = workout.AverageSpeed,
                 Distance = workout.Distance,
-                Duration = new TimeSpan(workout.Duration.Hours, workout.Duration.Minutes, workout.Duration.Seconds),
+                Duration = new TimeSpan(workout.Duration.Days, workout.Duration.Hours, workout.Duration.Minutes, workout.Duration.Seconds),
                 MaxElevation = workout.MaxElevation,
                 MaxSpeed = workout.MaximumSpeed,
                 MinElevation = workout.MinElevation,

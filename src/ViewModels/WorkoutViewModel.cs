@@ -180,7 +180,7 @@ namespace TrackerApp.ViewModels
                         {
                             AverageSpeed = this.AverageSpeed,
                             Distance = this.Distance,
-                            Duration = new TimeSpan(this.Duration.Hours, this.Duration.Minutes, this.Duration.Seconds),
+                            Duration = new TimeSpan(this.Duration.Days, this.Duration.Hours, this.Duration.Minutes, this.Duration.Seconds),
                             MaxElevation = this.MaxElevation,
                             MaxSpeed = this.MaximumSpeed,
                             MinElevation = this.MinElevation,
