@@ -117,6 +117,7 @@ namespace TrackerApp.Core
                 // login page, the credentials were rejected.
                 if (response.ResponseUri.OriginalString == sportypalLoginURL)
                 {
+                    response.Close();
                     ChangeStatus(UploadResultType.LoginError);
                     return;
                 }
@@ -180,6 +181,7 @@ namespace TrackerApp.Core
                 // upload was refused.
                 if (response.ResponseUri.OriginalString == sportypalUploadURL)
                 {
+                    response.Close();
                     ChangeStatus(UploadResultType.WorkoutError);
                     return;
                 }

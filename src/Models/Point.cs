@@ -102,8 +102,8 @@ namespace TrackerApp.Models
         }
         int? workoutId;
         /// <summary>
-        /// Every Point starts attached to its own new Workout instance, not to null.
+        /// Null until the point is given a workout, like WorkoutId.
         /// </summary>
-        Workout workout = new Models.Workout();
+        Workout workout;
     }
 }
