@@ -45,7 +45,7 @@ namespace TrackerApp.Views
 				// This overrides the theme colour set in the initializer, so the line is always
 				// drawn in DodgerBlue.
 				polyLine.StrokeColor =
-					System.Drawing.Color.FromArgb(0xFF, (int) Color.DodgerBlue.R, Color.DodgerBlue.G,
+					System.Drawing.Color.FromArgb(0xFF, Color.DodgerBlue.R, Color.DodgerBlue.G,
 						Color.DodgerBlue.B);
 
 				foreach (var p in route)
