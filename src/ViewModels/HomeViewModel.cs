@@ -43,7 +43,7 @@ namespace TrackerApp.ViewModels
             this.settings = settings;
             
             this.workoutViewModel = workoutViewModel;
-            this.workoutViewModel.WorkoutChanged += WorkoutChanged_GpsChanged;
+            this.workoutViewModel.WorkoutChanged += WorkoutViewModel_WorkoutChanged;
             this.workoutViewModel.GpsService.GpsChanged += GpsService_GpsChanged;
 
             this.WorkoutType = settings.WorkoutType;
@@ -852,7 +852,7 @@ namespace TrackerApp.ViewModels
             OnPropertyChanged("IsStopped");
         }
 
-        void WorkoutChanged_GpsChanged(object sender, EventArgs e)
+        void WorkoutViewModel_WorkoutChanged(object sender, EventArgs e)
         {
             StartWorkoutCommand.ChangeCanExecute();
             StopWorkoutCommand.ChangeCanExecute();

@@ -503,10 +503,10 @@ namespace TrackerApp.ViewModels
             {
                 if (this.Points.Count > 0)
                 {
-                    Xamarin.Forms.Maps.Polyline polygon = new Polyline() { StrokeWidth = Device.RuntimePlatform == "iOS" ? 5 : 10, StrokeColor = Color.FromHex("#1BA1E2") };
+                    Xamarin.Forms.Maps.Polyline route = new Polyline() { StrokeWidth = Device.RuntimePlatform == "iOS" ? 5 : 10, StrokeColor = Color.FromHex("#1BA1E2") };
 
                     // Points are sorted by timestamp so the line follows time order.
-                    Points.OrderBy(p => p.Timestamp).ToList().ForEach(p => { polygon.Geopath.Add(new Xamarin.Forms.Maps.Position(p.Latitude, p.Longitude)); });
+                    Points.OrderBy(p => p.Timestamp).ToList().ForEach(p => { route.Geopath.Add(new Xamarin.Forms.Maps.Position(p.Latitude, p.Longitude)); });
                     
                     if (settings.MapAutoZoom)
                     {
@@ -524,14 +524,14 @@ namespace TrackerApp.ViewModels
                         double distance = GeolocatorUtils.CalculateDistance(minLat, minLon, maxLat, maxLon, GeolocatorUtils.DistanceUnits.Kilometers);
 
                         Map.MapElements.Clear();
-                        Map.MapElements.Add(polygon);
+                        Map.MapElements.Add(route);
                         MapSpan mapSpan = MapSpan.FromCenterAndRadius(new Xamarin.Forms.Maps.Position(centerLat, centerLon), Xamarin.Forms.Maps.Distance.FromKilometers(distance / 2));
                         Map.MoveToRegion(mapSpan);
                     }
                     else
                     {
                         Map.MapElements.Clear();
-                        Map.MapElements.Add(polygon);
+                        Map.MapElements.Add(route);
                     }
                 }
             }

@@ -22,11 +22,11 @@ namespace TrackerApp.Views
             viewModel = Container.Resolve<WorkoutViewModel>();
             // Removing before adding keeps the handler from being attached twice to the resolved
             // view model's GpsService.
-            viewModel.GpsService.GpsChanged -= WorkoutChanged_GpsChanged;
-            viewModel.GpsService.GpsChanged += WorkoutChanged_GpsChanged;
+            viewModel.GpsService.GpsChanged -= GpsService_GpsChanged;
+            viewModel.GpsService.GpsChanged += GpsService_GpsChanged;
             // Runs once immediately so the map shows the route or the last location before the
             // first GPS event.
-            WorkoutChanged_GpsChanged(this, null);
+            GpsService_GpsChanged(this, null);
 
             BindingContext = viewModel;
             viewModel.Map = map;
@@ -58,7 +58,7 @@ namespace TrackerApp.Views
             }
         }
 
-        private async void WorkoutChanged_GpsChanged(object sender, EventArgs e)
+        private async void GpsService_GpsChanged(object sender, EventArgs e)
         {
             if (map == null)
             {
@@ -67,10 +67,10 @@ namespace TrackerApp.Views
 
             if (viewModel.Points.Count > 0)
             {
-                var polygon = new Polyline() { StrokeWidth = 10, StrokeColor = Color.FromHex("#1BA1E2") };
+                var route = new Polyline() { StrokeWidth = 10, StrokeColor = Color.FromHex("#1BA1E2") };
                 // Polyline vertices follow Timestamp order so the line traces the route in time,
                 // whatever order Points holds.
-                viewModel.Points.OrderBy(p => p.Timestamp).ToList().ForEach(p => polygon.Geopath.Add(new Xamarin.Forms.Maps.Position(p.Latitude, p.Longitude)));
+                viewModel.Points.OrderBy(p => p.Timestamp).ToList().ForEach(p => route.Geopath.Add(new Xamarin.Forms.Maps.Position(p.Latitude, p.Longitude)));
                 var minLatitude = viewModel.Points.Min(p => p.Latitude);
                 var maxLatitude = viewModel.Points.Max(p => p.Latitude);
                 var minLongitude = viewModel.Points.Min(p => p.Longitude);
@@ -86,7 +86,7 @@ namespace TrackerApp.Views
                 // Clearing first keeps only one route line on the map when this runs on each GPS
                 // change.
                 map.MapElements.Clear();
-                map.MapElements.Add(polygon);
+                map.MapElements.Add(route);
 
                 // Example: corners about 6 km apart give a 3 km radius around the box centre. With
                 // a single point the distance is zero, so the radius is zero.
