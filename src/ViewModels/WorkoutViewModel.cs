@@ -169,9 +169,9 @@ namespace TrackerApp.ViewModels
                     Position p = Points[Points.Count - 5];
                     // A NaN or exactly zero altitude at either end is treated as unknown and
                     // yields no climb or descent.
-                    double x = double.IsNaN(point.Altitude) || double.IsNaN(p.Altitude) || point.Altitude == 0 || p.Altitude == 0 ? 0 : Math.Round(point.Altitude - p.Altitude, 0);
-                    climbed += x > 0 ? x : 0;
-                    descended += x < 0 ? -x : 0;
+                    double altitudeChange = double.IsNaN(point.Altitude) || double.IsNaN(p.Altitude) || point.Altitude == 0 || p.Altitude == 0 ? 0 : Math.Round(point.Altitude - p.Altitude, 0);
+                    climbed += altitudeChange > 0 ? altitudeChange : 0;
+                    descended += altitudeChange < 0 ? -altitudeChange : 0;
 
                     try
                     {
@@ -191,20 +191,17 @@ namespace TrackerApp.ViewModels
                             UploadStatus = WorkoutUploadStatus.Pending,
                             Type = this.Type
                         };
-                        int i = 0;
-                        TimeSpan ts = new TimeSpan(0);
                         // A weight of 0 in settings falls back to 75.
                         var weight = settings.Weight == 0 ? 75 : settings.Weight;
                         foreach (Position p1 in Points)
                         {
                             workout.Points.Add(new Models.Point { DateTime = p1.Timestamp.DateTime, Latitude = p1.Latitude, Longitude = p1.Longitude, Altitude = p1.Altitude, Speed = p1.Speed });
-                            i++;
                         }
                         
                         var met = GetMetIndex(workout);
                         // kcal = minutes × MET × 3.5 × kg / 200. For example, 30 min at MET 8 and
                         // 75 kg: 30 × 8 × 3.5 × 75 / 200 = 315.
-                        this.calories = (workout.Duration - ts).TotalMinutes * ((met * 3.5) * weight / 200.0);
+                        this.calories = workout.Duration.TotalMinutes * ((met * 3.5) * weight / 200.0);
                         workout.Calories = (int)this.calories;
 
                         settings.SerializeWorkout(workout);
@@ -227,13 +224,13 @@ namespace TrackerApp.ViewModels
                     lastElapsedTime = TimeSpan.FromSeconds(duration.TotalSeconds);
 
                     // Singular wording when the rounded total distance reads "1".
-                    if ((settings.UnitsInMetric ? string.Format("{0:0}", (Distance / 1000)) : string.Format("{0:0}", (Distance / 1000 / 1.609f))) == "1")
+                    if ((settings.UnitsInMetric ? string.Format("{0:0}", (Distance / 1000)) : string.Format("{0:0}", (Distance / 1000 / KilometersToMiles))) == "1")
                     {
                         if (settings.VoiceNotification)
                         {
                             try
                             {
-                                TextToSpeech.SpeakAsync((settings.UnitsInMetric ? string.Format("{0:0}", (Distance / 1000)) : string.Format("{0:0}", (Distance / 1000 / 1.609f))) + (settings.UnitsInMetric ? " kilometer passed" : " mile passed"));
+                                TextToSpeech.SpeakAsync((settings.UnitsInMetric ? string.Format("{0:0}", (Distance / 1000)) : string.Format("{0:0}", (Distance / 1000 / KilometersToMiles))) + (settings.UnitsInMetric ? " kilometer passed" : " mile passed"));
                             }
                             catch { }
                         }
@@ -245,7 +242,7 @@ namespace TrackerApp.ViewModels
                         {
                             try
                             {
-                                TextToSpeech.SpeakAsync((settings.UnitsInMetric ? string.Format("{0:0}", (Distance / 1000)) : string.Format("{0:0}", (Distance / 1000 / 1.609f))) + (settings.UnitsInMetric ? " kilometers passed" : " miles passed"));
+                                TextToSpeech.SpeakAsync((settings.UnitsInMetric ? string.Format("{0:0}", (Distance / 1000)) : string.Format("{0:0}", (Distance / 1000 / KilometersToMiles))) + (settings.UnitsInMetric ? " kilometers passed" : " miles passed"));
                             }
                             catch { }
                         }
@@ -293,8 +290,6 @@ namespace TrackerApp.ViewModels
                         verticalAccuracy = horizontalAccuracy;
                     }
                 }
-
-                calories += 0;
             }
             else
             {
@@ -317,10 +312,9 @@ namespace TrackerApp.ViewModels
                     }
                     else
                     {
-                        float kmtomiles = KilometersToMiles;
                         // Meters per foot, used to convert meters to feet.
-                        float ftmt = 0.3048006f;
-                        Container.Resolve<INotificationUpdateService>().SetText(String.Format("Distance: {0:0.00} mi, Elevation: {1:0} ft, Accuracy: {2:0} ft", distance / 1000 / kmtomiles, elevation / ftmt, horizontalAccuracy / ftmt));
+                        float metersToFeet = 0.3048006f;
+                        Container.Resolve<INotificationUpdateService>().SetText(String.Format("Distance: {0:0.00} mi, Elevation: {1:0} ft, Accuracy: {2:0} ft", distance / 1000 / KilometersToMiles, elevation / metersToFeet, horizontalAccuracy / metersToFeet));
                     }
                 }
                 catch { }
