@@ -235,16 +235,17 @@ namespace TrackerApp.ViewModels
                 List<ChartEntry> entries = new List<ChartEntry>();
 
                 double distance = 0;
-                double dist = 1;
+                double labelNumber = 1;
 
                 try
                 {
                     if (workout.Points.Where(p => p.Altitude != 0).Any())
                     {
                         // The distance is split into eighths to get about eight labelled entries.
-                        // For example, 12 km gives m = 1.5, with labels "1.5 km", "3.0 km" and so
-                        // on. Labels come from m * dist, not from the distance actually covered.
-                        double m = this.Distance / 8;
+                        // For example, 12 km gives labelSpacing = 1.5, with labels "1.5 km",
+                        // "3.0 km" and so on. Labels come from labelSpacing * labelNumber, not
+                        // from the distance actually covered.
+                        double labelSpacing = this.Distance / 8;
                         // Only points with non-zero altitude are charted and summed. Each segment
                         // still runs to the next point in the full list, so a segment that starts
                         // at a zero-altitude point is never counted.
@@ -252,18 +253,18 @@ namespace TrackerApp.ViewModels
                         {
                             if (workout.Points.IndexOf(p) + 1 < workout.Points.Count)
                             {
-                                var p1 = workout.Points[workout.Points.IndexOf(p) + 1];
-                                Position p0 = new Position(p.Latitude, p.Longitude);
-                                Position p_1 = new Position(p1.Latitude, p1.Longitude);
-                                distance += p0.CalculateDistance(p_1, settings.UnitsInMetric ?
+                                var nextPoint = workout.Points[workout.Points.IndexOf(p) + 1];
+                                Position position = new Position(p.Latitude, p.Longitude);
+                                Position nextPosition = new Position(nextPoint.Latitude, nextPoint.Longitude);
+                                distance += position.CalculateDistance(nextPosition, settings.UnitsInMetric ?
                                     GeolocatorUtils.DistanceUnits.Kilometers : GeolocatorUtils.DistanceUnits.Miles);
-                                if (distance > m)
+                                if (distance > labelSpacing)
                                 {
                                     distance = 0;
                                     // The plotted value stays in metres in both unit modes; only
                                     // ValueLabel converts. For example, 100 m shows as 328 ft.
-                                    entries.Add(new ChartEntry((float)p.Altitude) { Label = ((m * dist).ToString("0.0") + (settings.UnitsInMetric ? " km" : " mi")), ValueLabel = settings.UnitsInMetric ? ((int)p.Altitude).ToString() + " m" : ((int)(p.Altitude / MetersToFeet)).ToString() + " ft", Color = SKColor.Parse("#266489") });
-                                    dist = dist + 1;
+                                    entries.Add(new ChartEntry((float)p.Altitude) { Label = ((labelSpacing * labelNumber).ToString("0.0") + (settings.UnitsInMetric ? " km" : " mi")), ValueLabel = settings.UnitsInMetric ? ((int)p.Altitude).ToString() + " m" : ((int)(p.Altitude / MetersToFeet)).ToString() + " ft", Color = SKColor.Parse("#266489") });
+                                    labelNumber = labelNumber + 1;
                                 }
                                 else if (entries.Count == 0)
                                 {
@@ -276,9 +277,9 @@ namespace TrackerApp.ViewModels
                             }
                             else
                             {
-                                // The last point always gets the next multiple-of-m label, however
-                                // far it is from the previous labelled entry.
-                                entries.Add(new ChartEntry((float)p.Altitude) { Label = ((m * dist).ToString("0.0") + (settings.UnitsInMetric ? " km" : " mi")), ValueLabel = settings.UnitsInMetric ? ((int)p.Altitude).ToString() + " m" : ((int)(p.Altitude / MetersToFeet)).ToString() + " ft", Color = SKColor.Parse("#266489") });
+                                // The last point always gets the next multiple of labelSpacing as
+                                // its label, however far it is from the previous labelled entry.
+                                entries.Add(new ChartEntry((float)p.Altitude) { Label = ((labelSpacing * labelNumber).ToString("0.0") + (settings.UnitsInMetric ? " km" : " mi")), ValueLabel = settings.UnitsInMetric ? ((int)p.Altitude).ToString() + " m" : ((int)(p.Altitude / MetersToFeet)).ToString() + " ft", Color = SKColor.Parse("#266489") });
                             }
                         }
                     }
@@ -306,45 +307,45 @@ namespace TrackerApp.ViewModels
             {
                 List<ChartEntry> entries = new List<ChartEntry>();
 
-                double speed = 0;
-                double dist = 1;
+                double distance = 0;
+                double labelNumber = 1;
 
                 try
                 {
                     if (workout.Points.Where(p => !p.Speed.Equals(0)).Any())
                     {
-                        // Despite its name, speed accumulates distance since the last labelled
-                        // entry, in the same way distance does in ElevationChart.
-                        double m = this.Distance / 8;
+                        // As in ElevationChart, distance accumulates what was covered since the
+                        // last labelled entry.
+                        double labelSpacing = this.Distance / 8;
 
                         foreach (var p in workout.Points)
                         {
                             if (workout.Points.IndexOf(p) + 1 < workout.Points.Count)
                             {
-                                var p1 = workout.Points[workout.Points.IndexOf(p) + 1];
-                                Position p0 = new Position(p.Latitude, p.Longitude);
-                                Position p_1 = new Position(p1.Latitude, p1.Longitude);
-                                speed += p0.CalculateDistance(p_1, settings.UnitsInMetric ?
+                                var nextPoint = workout.Points[workout.Points.IndexOf(p) + 1];
+                                Position position = new Position(p.Latitude, p.Longitude);
+                                Position nextPosition = new Position(nextPoint.Latitude, nextPoint.Longitude);
+                                distance += position.CalculateDistance(nextPosition, settings.UnitsInMetric ?
                                     GeolocatorUtils.DistanceUnits.Kilometers : GeolocatorUtils.DistanceUnits.Miles);
-                                if (speed > m)
+                                if (distance > labelSpacing)
                                 {
                                     // When the point at the threshold has no usable speed, the
                                     // accumulator is not reset, so the label moves on to the next
                                     // point that has a positive speed.
                                     if (!double.IsNaN(p.Speed) && p.Speed > 0)
                                     {
-                                        speed = 0;
+                                        distance = 0;
                                         // Metres per second times 3600 / 1000 gives km/h; for
                                         // example, 5 m/s is 18 km/h. The plotted value stays in
                                         // km/h even in imperial mode; only ValueLabel is divided
                                         // by 1.609, so 18 km/h shows as 11.2 mph.
                                         entries.Add(new ChartEntry((float)Math.Round(p.Speed * 3600 / 1000, 2))
                                         {
-                                            Label = ((m * dist).ToString("0.0") + (settings.UnitsInMetric ? " km" : " mi")),
+                                            Label = ((labelSpacing * labelNumber).ToString("0.0") + (settings.UnitsInMetric ? " km" : " mi")),
                                             ValueLabel = (settings.UnitsInMetric ? Math.Round(p.Speed * 3600 / 1000, 2).ToString("0.0") + " km/h" : (Math.Round(p.Speed * 3600 / 1000, 2) / KilometersToMiles).ToString("0.0") + " mph"),
                                             Color = SKColor.Parse("#266489")
                                         });
-                                        dist = dist + 1;
+                                        labelNumber = labelNumber + 1;
                                     }
                                 }
                                 else if (entries.Count == 0)
@@ -364,7 +365,7 @@ namespace TrackerApp.ViewModels
                             {
                                 entries.Add(new ChartEntry((float)Math.Round(p.Speed * 3600 / 1000, 2))
                                 {
-                                    Label = ((m * dist).ToString("0.0") + (settings.UnitsInMetric ? " km" : " mi")),
+                                    Label = ((labelSpacing * labelNumber).ToString("0.0") + (settings.UnitsInMetric ? " km" : " mi")),
                                     ValueLabel = (settings.UnitsInMetric ? Math.Round(p.Speed * 3600 / 1000, 2).ToString("0.0") + " km/h" : (Math.Round(p.Speed * 3600 / 1000, 2) / KilometersToMiles).ToString("0.0") + " mph"),
                                     Color = SKColor.Parse("#266489")
                                 });
@@ -403,7 +404,7 @@ namespace TrackerApp.ViewModels
                     TimeSpan time = new TimeSpan();
                     paces = new List<Tuple<TimeSpan, double>>();
 
-                    int dist = 1;
+                    int splitNumber = 1;
 
                     if (workout.Points.Count > 1)
                     {
@@ -411,12 +412,12 @@ namespace TrackerApp.ViewModels
                         {
                             if (workout.Points.IndexOf(p) + 1 < workout.Points.Count)
                             {
-                                var p1 = workout.Points[workout.Points.IndexOf(p) + 1];
-                                Position p0 = new Position(p.Latitude, p.Longitude);
-                                Position p_1 = new Position(p1.Latitude, p1.Longitude);
-                                distance += p0.CalculateDistance(p_1, settings.UnitsInMetric ?
+                                var nextPoint = workout.Points[workout.Points.IndexOf(p) + 1];
+                                Position position = new Position(p.Latitude, p.Longitude);
+                                Position nextPosition = new Position(nextPoint.Latitude, nextPoint.Longitude);
+                                distance += position.CalculateDistance(nextPosition, settings.UnitsInMetric ?
                                     GeolocatorUtils.DistanceUnits.Kilometers : GeolocatorUtils.DistanceUnits.Miles);
-                                time = time.Add(p1.DateTime.Subtract(p.DateTime));
+                                time = time.Add(nextPoint.DateTime.Subtract(p.DateTime));
                                 // A split is closed each time the running distance passes 1 km or
                                 // 1 mi. Item1 holds that split's elapsed time and Item2 its number
                                 // (1, 2, 3...). The overshoot past 1 is dropped when the running
@@ -424,10 +425,10 @@ namespace TrackerApp.ViewModels
                                 // unit.
                                 if (distance > 1)
                                 {
-                                    paces.Add(new Tuple<TimeSpan, double>(time, dist));
+                                    paces.Add(new Tuple<TimeSpan, double>(time, splitNumber));
                                     distance = 0;
                                     time = TimeSpan.Zero;
-                                    dist++;
+                                    splitNumber++;
                                 }
                             }
                         }
