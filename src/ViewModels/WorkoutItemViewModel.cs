@@ -949,14 +949,14 @@ namespace TrackerApp.ViewModels
         /// </summary>
         public int CompareTo(object obj)
         {
-            WorkoutItemViewModel a = obj as WorkoutItemViewModel;
+            WorkoutItemViewModel other = obj as WorkoutItemViewModel;
 
-            if (a == null)
+            if (other == null)
             {
                 throw new ArgumentException("Object is not WorkoutItemViewModel");
             }
 
-            return StartTime.CompareTo(a.StartTime);
+            return StartTime.CompareTo(other.StartTime);
         }
     }
 }
