@@ -334,12 +334,12 @@ namespace TrackerApp.ViewModels
                 case 0: // All times
                     // One bar per calendar year, sorted ascending, showing that year's summed
                     // distance.
-                    foreach (var m in selectedWorkouts.GroupBy(w => w.StartTime.Year).OrderBy(w => w.Key))
+                    foreach (var group in selectedWorkouts.GroupBy(w => w.StartTime.Year).OrderBy(w => w.Key))
                     {
-                        distancePeriodEntries.Add(new ChartEntry((float)m.Sum(m => (m.Distance)))
+                        distancePeriodEntries.Add(new ChartEntry((float)group.Sum(w => (w.Distance)))
                         { 
-                            Label = $"{m.Key}", 
-                            ValueLabel = $"{m.Sum(m => (m.Distance)).ToString("0.000")} {(settings.UnitsInMetric ? $"km" : "mi")}",
+                            Label = $"{group.Key}", 
+                            ValueLabel = $"{group.Sum(w => (w.Distance)).ToString("0.000")} {(settings.UnitsInMetric ? $"km" : "mi")}",
                             Color = SKColor.Parse("#0084CD")
                         });
                     }
@@ -348,12 +348,12 @@ namespace TrackerApp.ViewModels
 
                     // One bar per year and month pair. The label is the zero-padded month, a dot,
                     // then the year.
-                    foreach (var m in selectedWorkouts.GroupBy(w => new { w.StartTime.Year, w.StartTime.Month }))
+                    foreach (var group in selectedWorkouts.GroupBy(w => new { w.StartTime.Year, w.StartTime.Month }))
                     {
-                        distancePeriodEntries.Add(new ChartEntry((float)m.Sum(m => (m.Distance)))
+                        distancePeriodEntries.Add(new ChartEntry((float)group.Sum(w => (w.Distance)))
                         {
-                            Label = $"{m.Key.Month.ToString("00")}.{m.Key.Year.ToString()}",
-                            ValueLabel = $"{m.Sum(m => (m.Distance)).ToString("0.000")} {(settings.UnitsInMetric ? $"km" : "mi")}",
+                            Label = $"{group.Key.Month.ToString("00")}.{group.Key.Year.ToString()}",
+                            ValueLabel = $"{group.Sum(w => (w.Distance)).ToString("0.000")} {(settings.UnitsInMetric ? $"km" : "mi")}",
                             Color = SKColor.Parse("#0084CD")
                         });
                     }
@@ -361,35 +361,35 @@ namespace TrackerApp.ViewModels
                 case 2: // 1 month
                     // One bar per month and day pair. The label is the zero-padded day, then the
                     // month.
-                    foreach (var m in selectedWorkouts.GroupBy(w => new { w.StartTime.Month, w.StartTime.Day}))
+                    foreach (var group in selectedWorkouts.GroupBy(w => new { w.StartTime.Month, w.StartTime.Day}))
                     {
-                        distancePeriodEntries.Add(new ChartEntry((float)m.Sum(m => (m.Distance)))
+                        distancePeriodEntries.Add(new ChartEntry((float)group.Sum(w => (w.Distance)))
                         {
-                            Label = $"{m.Key.Day.ToString("00")}.{m.Key.Month.ToString("00")}",
-                            ValueLabel = $"{m.Sum(m => (m.Distance)).ToString("0.000")} {(settings.UnitsInMetric ? $"km" : "mi")}",
+                            Label = $"{group.Key.Day.ToString("00")}.{group.Key.Month.ToString("00")}",
+                            ValueLabel = $"{group.Sum(w => (w.Distance)).ToString("0.000")} {(settings.UnitsInMetric ? $"km" : "mi")}",
                             Color = SKColor.Parse("#0084CD")
                         });
                     }
                     break;
                 case 3: // 7 days
 
-                    foreach (var m in selectedWorkouts.GroupBy(w => new { w.StartTime.Month, w.StartTime.Day}))
+                    foreach (var group in selectedWorkouts.GroupBy(w => new { w.StartTime.Month, w.StartTime.Day}))
                     {
-                        distancePeriodEntries.Add(new ChartEntry((float)m.Sum(m => (m.Distance)))
+                        distancePeriodEntries.Add(new ChartEntry((float)group.Sum(w => (w.Distance)))
                         {
-                            Label = $"{m.Key.Day.ToString("00")}.{m.Key.Month.ToString("00")}",
-                            ValueLabel = $"{m.Sum(m => (m.Distance)).ToString("0.000")} {(settings.UnitsInMetric ? $"km" : "mi")}",
+                            Label = $"{group.Key.Day.ToString("00")}.{group.Key.Month.ToString("00")}",
+                            ValueLabel = $"{group.Sum(w => (w.Distance)).ToString("0.000")} {(settings.UnitsInMetric ? $"km" : "mi")}",
                             Color = SKColor.Parse("#0084CD")
                         });
                     }
                     break;
                 default:
-                    foreach (var m in selectedWorkouts.GroupBy(w => w.StartTime.Year).OrderBy(w => w.Key))
+                    foreach (var group in selectedWorkouts.GroupBy(w => w.StartTime.Year).OrderBy(w => w.Key))
                     {
-                        distancePeriodEntries.Add(new ChartEntry((float)m.Sum(m => (m.Distance)))
+                        distancePeriodEntries.Add(new ChartEntry((float)group.Sum(w => (w.Distance)))
                         {
-                            Label = $"{m.Key}",
-                            ValueLabel = $"{m.Sum(m => (m.Distance)).ToString("0.000")} {(settings.UnitsInMetric ? $"km" : "mi")}",
+                            Label = $"{group.Key}",
+                            ValueLabel = $"{group.Sum(w => (w.Distance)).ToString("0.000")} {(settings.UnitsInMetric ? $"km" : "mi")}",
                             Color = SKColor.Parse("#0084CD")
                         });
                     }
