@@ -142,24 +142,23 @@ namespace TrackerApp.Core
                 e.Position.Accuracy > 0 &&
                 e.Position.Speed < 67)
             {
-                float accuracy;
+                float processNoise;
 
                 var timestampInMillis = TimeSpan.FromTicks(e.Position.Timestamp.Ticks).TotalMilliseconds;
                 var timeDelta = timestampInMillis - runStartTimeInMillis;
                 if (e.Position.Speed == 0)
                 {
-                    accuracy = 3; // default 3meters if speed 0
+                    processNoise = 3; // default 3meters if speed 0
                 }
                 else
                 {
-                    accuracy = (float)e.Position.Speed; // set to speed
+                    processNoise = (float)e.Position.Speed; // set to speed
                 }
 
-                kalmanFilter.Process(e.Position.Latitude, e.Position.Longitude, (float)e.Position.Accuracy, timeDelta, accuracy);
+                kalmanFilter.Process(e.Position.Latitude, e.Position.Longitude, (float)e.Position.Accuracy, timeDelta, processNoise);
 
                 var lat = kalmanFilter.GetLat();
                 var lng = kalmanFilter.GetLng();
-                var latlng = new Location(lat, lng);
 
                 var kalmanDistance = Location.CalculateDistance(lat, lng, e.Position.Latitude, e.Position.Longitude, DistanceUnits.Kilometers) * 1000; // meters
                 if (kalmanDistance > 60)
