@@ -102,10 +102,8 @@ namespace TrackerApp.ViewModels
         {
             get
             {
-                string title = string.Format("{0:D2}:{1:D2}:{2:D2}",
+                return string.Format("{0:D2}:{1:D2}:{2:D2}",
                   workoutViewModel.Duration.Hours, workoutViewModel.Duration.Minutes, workoutViewModel.Duration.Seconds);
-
-                return string.Format("{0}", title);
             }
         }
         public string Speed
