@@ -193,9 +193,9 @@ namespace TrackerApp.ViewModels
                         };
                         // A weight of 0 in settings falls back to 75.
                         var weight = settings.Weight == 0 ? 75 : settings.Weight;
-                        foreach (Position p1 in Points)
+                        foreach (Position position in Points)
                         {
-                            workout.Points.Add(new Models.Point { DateTime = p1.Timestamp.DateTime, Latitude = p1.Latitude, Longitude = p1.Longitude, Altitude = p1.Altitude, Speed = p1.Speed });
+                            workout.Points.Add(new Models.Point { DateTime = position.Timestamp.DateTime, Latitude = position.Latitude, Longitude = position.Longitude, Altitude = position.Altitude, Speed = position.Speed });
                         }
                         
                         var met = GetMetIndex(workout);
