@@ -130,9 +130,9 @@ namespace TrackerApp.ViewModels
         {
             try
             {
-                // Inserted after every newer workout, so an older imported one keeps the list
-                // newest first.
-                this.Workouts.Insert(this.Workouts.Count(w => w.StartTime > e.ChangedEntity.StartTime), new WorkoutItemViewModel(e.ChangedEntity, this.settings));
+                // The workout just added goes first, where stop-and-save opens its details, even
+                // when it is older than the ones already shown (such as a resumed one).
+                this.Workouts.Insert(0, new WorkoutItemViewModel(e.ChangedEntity, this.settings));
                 OnPropertyChanged(nameof(HasWorkouts));
                 Container.Resolve<StartViewModel>().Refresh();
             }

@@ -219,6 +219,18 @@ namespace TrackerApp.Tests
             Assert.IsType<HomeView>(Modals[0]);
             Assert.Equal(4, TestApp.Resolve<WorkoutViewModel>().Points.Count);
             Assert.Contains("Load completed!", test.Printed);
+
+            // Stop and save of the resumed, older workout opens its own details, not the newer one's.
+            TestApp.Resolve<IRepository<Workout>>().Add(Route(DateTime.Now));
+            var home = TestApp.Resolve<HomeViewModel>();
+            Tap(home.StartWorkoutCommand);
+            TestApp.WaitFor(() => TestApp.Resolve<WorkoutViewModel>().GpsService.IsRunning);
+            TestApp.Answer("y");
+            Tap(home.StartWorkoutCommand);
+            TestApp.WaitFor(() => Modals.Count == 2);
+            var details = (WorkoutItemViewModel)((NavigationPage)Modals[1]).CurrentPage.BindingContext;
+            Assert.Equal(TestApp.Resolve<IRepository<Workout>>().GetAll().Max(w => w.Id), ((Workout)details.Workout).Id);
+            Assert.Equal(kept.StartTime, details.StartTime);
         }
 
         [Fact]
